@@ -34,14 +34,11 @@ public class ProgramTests : IDisposable
         psi.Environment["MONO_IOMAP"] = "all";
         using var p = Process.Start(psi);
         var output = p.StandardOutput.ReadToEndAsync();
-        if (error)
-        {
-            using var search = Process.Start("timeout", "60 xdotool search --sync --name ^ERROR$");
-            search.WaitForExit();
-            Assert.Equal(0, search.ExitCode);
-        }
+        using var search = error ? Process.Start("timeout", "60 xdotool search --sync --name ^ERROR$") : null;
+        search?.WaitForExit();
         bool exited = p.WaitForExit(error ? 0 : 60000);
         if (!exited) p.Kill(true);
+        Assert.Equal(0, search?.ExitCode ?? 0);
         Assert.Equal(!error, exited);
         return output.Result.Split('\n', StringSplitOptions.RemoveEmptyEntries).Order().ToArray();
     }
