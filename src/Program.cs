@@ -25,7 +25,7 @@ namespace TWS_UninstallAllCaller
                     }
                     else
                     {
-                        _Uninstalls = Directory.GetDirectories(_OutOfBrowserPath).Where(u => u.ToLower().Contains(args[0].ToLower())).Select(u => Path.GetFileName(u)).ToList();
+                        _Uninstalls = Directory.GetDirectories(_OutOfBrowserPath).Where(u => Path.GetFileName(u).ToLower().Contains(args[0].ToLower())).Select(u => Path.GetFileName(u)).ToList();
                     }
 
                     RegistryKey _UninstallKey =
@@ -50,10 +50,10 @@ namespace TWS_UninstallAllCaller
                             if (_ClientKey != null)
                             {
                                 string _UninstallString = (string)_ClientKey.GetValue("UninstallString");
-                                // Only the file name of the uninstall command is kept and split at
-                                // spaces. The first token is taken as the executable name, and the
-                                // remaining tokens are rejoined as its arguments.
-                                string[] _Split = Path.GetFileName(_UninstallString).Split(' ');
+                                // The executable's path, quoted or not, ends at ".exe": only its file
+                                // name is kept, and the rest of the command is passed as its arguments.
+                                int _End = _UninstallString.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) + 4;
+                                string[] _Split = { Path.GetFileName(_UninstallString.Substring(0, _End).Trim('"')), _UninstallString.Substring(_End).TrimStart('"').Trim() };
                                 // The executable is resolved inside the last Silverlight subfolder
                                 // by string order. This is not the folder recorded in the registry
                                 // value.
@@ -63,10 +63,12 @@ namespace TWS_UninstallAllCaller
                                 string _Options1 = String.Join(" ", _Split.Skip(1));
 
                                 Process.Start(_Uninstaller, _Options1);
+                                _ClientKey.Close();
                             }
                         }
                         // Returning here skips the error dialog, even when no entry could be
                         // opened.
+                        _UninstallKey.Close();
                         return;
                     }
                     else

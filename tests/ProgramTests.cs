@@ -5,22 +5,23 @@ using System.Linq;
 using Xunit;
 
 // Runs the built program under Mono as a user does: from stubs/, with HOME a new
-// folder that holds the apps' folders and Mono's registry.
+// folder that holds the apps' folders and Mono's registry; its name holds a server's
+// name, as a profile's path may.
 public class ProgramTests : IDisposable
 {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-    static string Uninstalled(string id) => Path.Combine(Root, "stubs/Microsoft Silverlight/5.1.50918.0/Silverlight.Configuration.exe -uninstallApp " + id);
-    readonly string Home = Directory.CreateTempSubdirectory().FullName;
+    static string Uninstalled(string id) => Path.Combine(Root, "stubs/Microsoft Silverlight/5.1.50918.0/Silverlight.Configuration.exe -uninstallApp " + id + " -origin http://srv/");
+    readonly string Home = Directory.CreateTempSubdirectory("srv1").FullName;
 
     public void Dispose() => Directory.Delete(Home, true);
 
-    void App(string id, bool folder, bool entry)
+    void App(string id, bool folder, bool entry, string quote = "")
     {
         if (folder) Directory.CreateDirectory(Path.Combine(Home, ".local/share/Microsoft/Silverlight/OutOfBrowser", id));
         if (!entry) return;
         string key = Directory.CreateDirectory(Path.Combine(Home, ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/uninstall", id)).FullName;
-        File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"UninstallString\" type=\"string\">" +
-            @"C:\Program Files (x86)\Microsoft Silverlight\4.0.60831.0\Silverlight.Configuration.exe -uninstallApp " + id + "</value></values>");
+        File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"UninstallString\" type=\"string\">" + quote +
+            @"C:\Program Files (x86)\Microsoft Silverlight\4.0.60831.0\Silverlight.Configuration.exe" + quote + " -uninstallApp " + id + " -origin http://srv/</value></values>");
     }
 
     // What the program and the uninstallers it starts print; with a dialog to wait
@@ -47,7 +48,7 @@ public class ProgramTests : IDisposable
     public void ServerUninstallsItsAppsThatHaveAnEntry()
     {
         App("111.srv1", true, true);
-        App("222.srv1", false, true);
+        App("222.srv1", false, true, "\"");
         App("333.srv2", true, true);
         Assert.Equal(new[] { Uninstalled("111.srv1"), Uninstalled("222.srv1") }, Run(false, "SRV1"));
     }
