@@ -33,11 +33,11 @@ namespace TWS_UninstallAllCaller
 
                     // The name match is case-insensitive, so "Srv" and "srv" select the same
                     // entries.
-                    foreach (string _Str in _UninstallKey.GetSubKeyNames().Where(u => u.ToLower().Contains(args[0].ToLower())))
+                    foreach (string _EntryName in _UninstallKey.GetSubKeyNames().Where(u => u.ToLower().Contains(args[0].ToLower())))
                     {
                         // This merges registry entries whose names match with the folder names, so
                         // each app is handled once.
-                        if (!_Uninstalls.Contains(_Str)) _Uninstalls.Add(_Str);
+                        if (!_Uninstalls.Contains(_EntryName)) _Uninstalls.Add(_EntryName);
                     }
 
                     if (_Uninstalls.Count() > 0)
@@ -60,9 +60,9 @@ namespace TWS_UninstallAllCaller
                                 string _Uninstaller = Path.Combine(
                                      Directory.GetDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Microsoft Silverlight")).OrderBy(u => u).Last(),
                                      _Split[0]);
-                                string _Options1 = String.Join(" ", _Split.Skip(1));
+                                string _Options = String.Join(" ", _Split.Skip(1));
 
-                                Process.Start(_Uninstaller, _Options1);
+                                Process.Start(_Uninstaller, _Options);
                                 _ClientKey.Close();
                             }
                         }
